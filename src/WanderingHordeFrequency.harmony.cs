@@ -225,7 +225,8 @@ public class Solnorio_AIWanderingHordeSpawnerPatch
 					if (codes[i].operand.ToString() == "50")
 					{
 						// 5000 does not fit the short form's signed byte operand, so the opcode
-						// would also have to change for this value to be emitted as written.
+						// changes to the long form too.
+						codes[i].opcode = OpCodes.Ldc_I4;
 						codes[i].operand = 5000;
 						Debug.Log("Adjusting 50 to 5000");
 					}

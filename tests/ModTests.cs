@@ -112,4 +112,11 @@ public class ModTests : IClassFixture<ModFixture>
 		spawner.groupIndex = 2;
 		Assert.Contains("groups done (2)", Capture(() => spawner.SetupGroup()));
 	}
+
+	[Fact]
+	public void HordeSpawnerKeepsUpTo5000Alive()
+	{
+		Vector3 position = new Vector3();
+		Assert.Equal(5000, new AIWanderingHordeSpawner(GameManager.Instance.World, null, new List<AIDirectorPlayerState>(), 1, 0, position, position, position, 1, false).maxAlive);
+	}
 }
