@@ -142,7 +142,7 @@ class Solnorio_AIDirectorWanderingHordeComponent_Patch
 			Log.Out("Chosen Random Hours: " + hordeHours.ToString());
 			// World time runs 1000 units per in-game hour, so a roll of 5 hours schedules the next
 			// horde 5000 units after now.
-			___m_nextWanderingHordeTime = GameManager.Instance.World.worldTime + (ulong)((long)hordeHours * 1000);
+			___m_nextWanderingHordeTime = GameManager.Instance.World.worldTime + (ulong)hordeHours * 1000;
 			__instance.DisplayWanderingHordeTime();
 			// Returning false skips the game's own scheduling, so this prefix is the only source
 			// of the next horde time.
@@ -178,7 +178,7 @@ class Solnorio_AIDirectorWanderingHordeComponent_Patch
 				___interval = ___spawnGroup.interval;
 				// Duration is in hours and converted to world time; a duration of 0 leaves the
 				// stage without an end time.
-				___nextStageTime = (ulong)((___spawnGroup.duration > 0uL) ? (long)___world.worldTime + (long)___spawnGroup.duration * 1000L : 0L);
+				___nextStageTime = ___spawnGroup.duration > 0 ? ___world.worldTime + ___spawnGroup.duration * 1000 : 0;
 				// The difficulty-adjusted group count is multiplied by the rolled factor, e.g. 4
 				// zombies with a factor of 3 gives 12; a factor of 0 spawns nothing.
 				___numToSpawn = EntitySpawner.ModifySpawnCountByGameDifficulty(___spawnGroup.spawnCount) * hordeZombies;
