@@ -45,13 +45,13 @@ public static class WHConfig
 		bool result = false;
 		if( blockValue.Block.Properties.Classes.ContainsKey( strClass ) )
 		{
-			DynamicProperties val = blockValue.Block.Properties.Classes[strClass];
-			foreach (KeyValuePair<string, object> item in val.Values.Dict.Dict)
+			DynamicProperties properties = blockValue.Block.Properties.Classes[strClass];
+			foreach (KeyValuePair<string, object> item in properties.Values.Dict.Dict)
 			{
 				// Keys are compared without regard to case here, unlike GetPropertyValue, which
 				// needs an exact match.
 				if (string.Equals(item.Key, strFeature, StringComparison.OrdinalIgnoreCase))
-					result = StringParsers.ParseBool(val.Values[item.Key], 0, -1, true);
+					result = StringParsers.ParseBool(properties.Values[item.Key], 0, -1, true);
 			}
 		}
 		return result;
@@ -64,8 +64,8 @@ public static class WHConfig
 		string result = String.Empty;
 		if( blockValue.Block.Properties.Classes.ContainsKey( strClass ) )
 		{
-			DynamicProperties val = blockValue.Block.Properties.Classes[strClass];
-			foreach (KeyValuePair<string, object> item in val.Values.Dict.Dict)
+			DynamicProperties properties = blockValue.Block.Properties.Classes[strClass];
+			foreach (KeyValuePair<string, object> item in properties.Values.Dict.Dict)
 			{
 				if (item.Key == strFeature)
 					return item.Value.ToString();
