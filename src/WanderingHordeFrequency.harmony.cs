@@ -132,8 +132,8 @@ class Solnorio_AIDirectorWanderingHordeComponent_Patch
 		{
 			System.Random rand = new System.Random();
 
-			int wh_hours_min = Int32.Parse(WHConfig.GetPropertyValue("WHConfigLoad", "WHHoursMin"));
-			int wh_hours_max = Int32.Parse(WHConfig.GetPropertyValue("WHConfigLoad", "WHHoursMax"));
+			int wh_hours_min = Int32.Parse(WHConfig.GetPropertyValue(AdvFeatureClass, "WHHoursMin"));
+			int wh_hours_max = Int32.Parse(WHConfig.GetPropertyValue(AdvFeatureClass, "WHHoursMax"));
 			// Random.Next excludes its upper bound, so WHHoursMax itself is never chosen;
 			// Int32.Parse throws when the setting is missing, since the lookup then returns an
 			// empty string.
@@ -165,8 +165,8 @@ class Solnorio_AIDirectorWanderingHordeComponent_Patch
 		{
 			System.Random rand = new System.Random();
 
-			int wh_zombies_min = Int32.Parse(WHConfig.GetPropertyValue("WHConfigLoad", "WHZombiesMin"));
-			int wh_zombies_max = Int32.Parse(WHConfig.GetPropertyValue("WHConfigLoad", "WHZombiesMax"));
+			int wh_zombies_min = Int32.Parse(WHConfig.GetPropertyValue(AdvFeatureClass, "WHZombiesMin"));
+			int wh_zombies_max = Int32.Parse(WHConfig.GetPropertyValue(AdvFeatureClass, "WHZombiesMax"));
 			// As with the hours, WHZombiesMax is exclusive and both values must be present and
 			// numeric.
 			int hordeZombies = rand.Next(wh_zombies_min, wh_zombies_max);			
