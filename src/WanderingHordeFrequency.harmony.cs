@@ -13,9 +13,8 @@ public class WanderingHordeFrequency : IModApi
 	{
 		Debug.Log( " Loading Patch: " + GetType().ToString() );
 
-		// Suppress stack traces for ordinary log and warning messages
+		// Suppress stack traces for ordinary log and warning messages; errors keep theirs.
 		Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.None);
-		// Stack traces are only dropped for log and warning messages; errors keep theirs.
 		Application.SetStackTraceLogType(LogType.Warning, StackTraceLogType.None);
 
 		Harmony harmony = new Harmony(GetType().ToString());
